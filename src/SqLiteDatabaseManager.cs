@@ -402,6 +402,7 @@ namespace DatabaseInterface
 
 			pipettor.CustomPrograms.Clear();																		// Clear any custom-programs, if they are set for the pipettor, just to make sure, that they are not add twice.
 			LoadCustomPrograms(pipettor);																			// Load custom-programs for the pipettor.
+			pipettor.ServiceHistory.Clear();																		// Clear the service-history as well, so that a reload does not add it twice.
 			LoadServiceHistory(pipettor);																			// Load the service-history.
 		}
 
@@ -422,7 +423,7 @@ namespace DatabaseInterface
 		/// <summary>
 		/// When no program is passed, a new one is created from fldId. Reload passes an existing
 		/// instance, which is refilled in place. In both cases the program is added to the owner's
-		/// CustomPrograms list.
+		/// CustomPrograms list unless it is already there.
 		/// </summary>
 		private void LoadCustomProgram(DataRow row, CustomProgramOwner owner, BusinessObject.CustomProgram.CustomProgram customProgram = null)
 		{
@@ -439,7 +440,8 @@ namespace DatabaseInterface
 			// unless a spacing type with id 0 exists.
 			customProgram.VolumeType = GetVolumeType((Int16)row["fldVolumeTypeId"]);
 			customProgram.TipSpacingType = GetTipSpacingTypeById((Int16)row["fldTipSpacingTypeId"]);
-			owner.CustomPrograms.Add(customProgram);
+			if (!owner.CustomPrograms.Contains(customProgram))
+				owner.CustomPrograms.Add(customProgram);
 			// Integer columns are unboxed as Int16 first and then widened, because a boxed Int16
 			// cannot be unboxed directly to int or to an enum with an int base.
 			customProgram.SortId = (int)(Int16)row["fldSortId"];
@@ -813,8 +815,7 @@ namespace DatabaseInterface
 		private void LoadServiceHistory(Pipette pipettor)
 		{
 			// Adds one entry per tblServiceHistory row of the pipette, in the order the query
-			// returns them, and marks each with NewEntry false. The list is not cleared first, so
-			// entries already in it stay.
+			// returns them, and marks each with NewEntry false. LoadPipettor clears the list first.
 			DbCommand command = CreateNewCommand("SELECT * FROM tblServiceHistory WHERE fldPipettorId = @fldPipettorId",
 				false);
 
@@ -1354,8 +1355,7 @@ namespace DatabaseInterface
 		}
 
 		/// <summary>
-		/// Matches DeleteCustomProgramSteps, except that tblCustomProgramStepMoveY is not among the
-		/// tables it clears.
+		/// Clears the same tables as DeleteCustomProgramSteps.
 		/// </summary>
 		private void DeleteUpdate4700CustomProgramSteps(BusinessObject.CustomProgram.CustomProgram customProgram, SQLiteConnection conn, SQLiteTransaction transaction)
 		{
@@ -1376,6 +1376,7 @@ namespace DatabaseInterface
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepTipAlign WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepMoveAbsolute WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepMoveX WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
+				new SQLiteCommand("DELETE FROM tblCustomProgramStepMoveY WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepMoveZ WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepDelay WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
 				new SQLiteCommand("DELETE FROM tblCustomProgramStepTimer WHERE fldId = @id", conn, transaction) { Parameters = { new SQLiteParameter("@id", stepId) } }.ExecuteNonQuery();
