@@ -95,7 +95,7 @@ namespace DatabaseInterface.Tests
 				pipette.CustomPrograms.Add(program);
 				db.Manager.Persist(program);
 
-				// The timer's unit is folded into fldDelay: minutes above 59.
+				// The timer's unit is folded into fldDelay: Unit true is stored as Delay + 59.
 				Assert.Equal(new[] { 59, 60 }, db.Manager.ExecuteTable(db.Manager.CreateNewCommand("SELECT fldDelay FROM tblCustomProgramStepTimer ORDER BY fldId"))
 					.Rows.Cast<DataRow>().Select(r => (int)r[0]));
 				Assert.Equal(0, db.Manager.GetDbValue<int>(db.Manager.CreateNewCommand("SELECT fldTipSpacingTypeId FROM tblCustomProgram")));
