@@ -1020,9 +1020,9 @@ namespace DatabaseInterface
 		/// </summary>
 		private void PersistCustomProgramSteps(BusinessObject.CustomProgram.CustomProgram customProgram, SQLiteConnection conn, SQLiteTransaction transaction)
 		{
-			// The maximum is read once on a separate connection, which cannot see rows inserted by
-			// this transaction, so later ids are counted up locally instead of being read again.
-			int stepid = GetMaxDatabaseValue("tblCustomProgramStep");
+			// The maximum is read once inside this transaction, so the steps just deleted are not
+			// counted, and later ids are counted up locally instead of being read again.
+			int stepid = Convert.ToInt32(new SQLiteCommand("SELECT IFNULL(MAX(fldId), 0) FROM tblCustomProgramStep", conn, transaction).ExecuteScalar());
 			foreach (var step in customProgram.Steps)
 			{
 				stepid++;
@@ -1765,7 +1765,7 @@ namespace DatabaseInterface
 		/// <summary>
 		/// An Id of 0 marks a pipette that has not been stored yet: it is inserted and added to the
 		/// cached owners. Any other Id updates the existing rows. Any failure rolls the transaction
-		/// back and rethrows the exception.
+		/// back, gives the pipette its old Id back and rethrows the exception.
 		/// </summary>
 		public virtual void Persist(Pipette pipettor)
 		{
@@ -1774,6 +1774,7 @@ namespace DatabaseInterface
 				throw new ArgumentException("Pipette witout type could not be stored!", "pipettor");
 			}
 
+			var storedId = pipettor.Id;
 			using (var conn = GetNewOpenConnection())
 			{
 				// The transaction is begun on this method's own connection, and the helpers get
@@ -1795,6 +1796,7 @@ namespace DatabaseInterface
 				catch (Exception)
 				{
 					transaction.Rollback();
+					pipettor.Id = storedId;
 					throw;
 				}
 				finally
@@ -1882,33 +1884,16 @@ namespace DatabaseInterface
 				throw new ArgumentException("Owner of custom program could not be null!", "customProgram");
 			}
 
-			// Remove steps in a separate transaction before the new step ids are determined.
+			// Remove the old steps and save the full custom program in one transaction, so a
+			// failed save keeps the stored steps. A failure also sets Id back to its value before
+			// the call, so a new program stays new.
+			var storedId = customProgram.Id;
 			using (var conn = GetNewOpenConnection())
 			{
 				var transaction = conn.BeginTransaction();
-
 				try
 				{
 					DeleteCustomProgramSteps(customProgram, conn, transaction);
-					transaction.Commit();
-				}
-				catch (Exception)
-				{
-					transaction.Rollback();
-					throw;
-				}
-				finally
-				{
-					conn.Close();
-				}
-			}
-
-			// Save full custom program
-			using (var conn = GetNewOpenConnection())
-			{
-				var transaction = conn.BeginTransaction();
-				try
-				{
 					// Id 0 means the program has not been stored. InsertCustomProgram gives it an
 					// id before PersistCustomProgramSteps needs that id.
 					if (customProgram.Id == 0)
@@ -1925,6 +1910,7 @@ namespace DatabaseInterface
 				catch (Exception)
 				{
 					transaction.Rollback();
+					customProgram.Id = storedId;
 					throw;
 				}
 				finally

@@ -151,6 +151,11 @@ namespace DatabaseInterface.Tests
 				Assert.Equal("Lab 9", loaded.Owner);
 				Assert.Equal(new Version(5, 0), loaded.PipetteVersion);
 
+				// A pipette whose first save fails stays new: without a version the insert throws.
+				var unsaved = new Pipette(0, loaded.Type);
+				Assert.Throws<NullReferenceException>(() => other.Persist(unsaved));
+				Assert.Equal(0, unsaved.Id);
+
 				var program = TestDatabase.NewProgram("P");
 				program.VolumeType = other.GetVolumeType(300m);
 				program.Steps.Add(new CustomProgramStepMix { Volume = 1m, Speed = 2, Cycles = 3, Tracking = 0.1m });
@@ -242,10 +247,20 @@ namespace DatabaseInterface.Tests
 				Assert.Equal(1, db.Count("tblCustomProgramStep"));
 				Assert.Equal(0, db.Count("tblCustomProgramStepAspirate") + db.Count("tblCustomProgramStepTipAlign") + db.Count("tblCustomProgramStepCall"));
 
+				// A save that fails keeps the stored steps and leaves a new program new: without a
+				// volume type the update and the insert throw.
+				program.VolumeType = null;
+				Assert.Throws<NullReferenceException>(() => db.Manager.Persist(program));
+				Assert.Equal(1, db.Count("tblCustomProgramStep"));
+				var unsaved = TestDatabase.NewProgram("Unsaved");
+				pipette.CustomPrograms.Add(unsaved);
+				Assert.Throws<NullReferenceException>(() => db.Manager.Persist(unsaved));
+				Assert.Equal(0, unsaved.Id);
+
 				// Reload refreshes the instance in place and keeps it once in its owner's list.
 				other.Reload(loaded);
 				Assert.Equal("Changed", loaded.Name);
-				Assert.Equal(ActionId.Beep, loaded.Steps.Single().ActionId);
+				Assert.Equal(new object[] { ActionId.Beep, 1 }, new object[] { loaded.Steps.Single().ActionId, (int)loaded.Steps.Single().Id });
 				Assert.Same(loaded, other.Pipettors.Single().CustomPrograms.Single());
 
 				db.Manager.Delete(program);
