@@ -120,7 +120,7 @@ namespace DatabaseInterface
 		}
 		#endregion
 
-		#region LoadTipSpacingTyps
+		#region LoadTipSpacingTypes
 		/// <summary>
 		/// Loads the list of available tip spacing types and creates the internal list to access them.
 		/// </summary>
@@ -285,7 +285,7 @@ namespace DatabaseInterface
 		/// Used to load pipettes images from database for pipettors like Quadra 4
 		/// Is used for pipettes without a specific image 
 		/// </summary>
-		private Image LoadPipettorImage(int ImageId)
+		private Image LoadPipettorImage(int imageId)
 		{
 			// Reads the whole image table on every call and keeps the last row whose fldPipettorId
 			// equals the id, so it returns null when no row matches. The memory stream is left
@@ -295,7 +295,7 @@ namespace DatabaseInterface
 			{
 				// The fldPipettorId column is unboxed as Int16 and compared with the int argument
 				// after widening.
-				if ((Int16)row["fldPipettorId"] == ImageId)
+				if ((Int16)row["fldPipettorId"] == imageId)
 					image = Image.FromStream(new MemoryStream((byte[])row["fldImage"]), true);						// Creates a .NET Image-object from image-data stored in the database.
 			}
 			return image;
@@ -602,9 +602,9 @@ namespace DatabaseInterface
 
 						break;
 					case ActionId.SetZHeight:
-						var setZheightQuery = new SQLiteCommand("SELECT * FROM tblCustomProgramStepSetZHeight WHERE fldId = @fldId");
-						setZheightQuery.Parameters.Add(new SQLiteParameter("@fldId", id));
-						DataTable setZHeightTable = ExecuteTable(setZheightQuery);
+						var setZHeightQuery = new SQLiteCommand("SELECT * FROM tblCustomProgramStepSetZHeight WHERE fldId = @fldId");
+						setZHeightQuery.Parameters.Add(new SQLiteParameter("@fldId", id));
+						DataTable setZHeightTable = ExecuteTable(setZHeightQuery);
 						if (setZHeightTable.Rows.Count > 0)
 							step = new CustomProgramStepSetZHeight
 							{
@@ -616,16 +616,16 @@ namespace DatabaseInterface
 					// single-strength form reads only fldAlignmentStrengthA. Positions are stored
 					// as integers, and only 1 counts as true.
 					case ActionId.TipAlign:
-						var tipalignqQuery = new SQLiteCommand("SELECT * FROM tblCustomProgramStepTipAlign WHERE fldId = @fldId");
-						tipalignqQuery.Parameters.Add(new SQLiteParameter("@fldId", id));
-						DataTable tipalignTable = ExecuteTable(tipalignqQuery);
-						if (tipalignTable.Rows.Count > 0)
+						var tipAlignQuery = new SQLiteCommand("SELECT * FROM tblCustomProgramStepTipAlign WHERE fldId = @fldId");
+						tipAlignQuery.Parameters.Add(new SQLiteParameter("@fldId", id));
+						DataTable tipAlignTable = ExecuteTable(tipAlignQuery);
+						if (tipAlignTable.Rows.Count > 0)
 							step = new CustomProgramStepTipAlign
 							{
-								PositionA = ((int)tipalignTable.Rows[0]["fldPositionA"] == 1),
-								PositionB = ((int)tipalignTable.Rows[0]["fldPositionB"] == 1),
-								ColumnDetent = (ColumnDetent)tipalignTable.Rows[0]["fldColumnDetent"],
-								AlignmentStrength = (int)tipalignTable.Rows[0]["fldAlignmentStrengthA"]
+								PositionA = ((int)tipAlignTable.Rows[0]["fldPositionA"] == 1),
+								PositionB = ((int)tipAlignTable.Rows[0]["fldPositionB"] == 1),
+								ColumnDetent = (ColumnDetent)tipAlignTable.Rows[0]["fldColumnDetent"],
+								AlignmentStrength = (int)tipAlignTable.Rows[0]["fldAlignmentStrengthA"]
 							};
 						break;
 					case ActionId.TipAlign2Strenghts:
@@ -766,7 +766,7 @@ namespace DatabaseInterface
 							// fldStringSize needs its own cast.
 							var stringSizeTmp = callTable.Rows[0]["fldStringSize"];
 							var nameSubProgramTmp = callTable.Rows[0]["fldNameSubProgram"];
-							if (stringSizeTmp.GetType() == typeof(short))				// Check if the sting size is a Int16 or Int32
+							if (stringSizeTmp.GetType() == typeof(short))				// Check if the string size is a Int16 or Int32
 							{
 								step = new CustomProgramStepCall																		// Store the CallStep-Values
 									   {
@@ -1642,7 +1642,7 @@ namespace DatabaseInterface
 		}
 		#endregion
 
-		#region Retrieving CutomProgramOwners
+		#region Retrieving CustomProgramOwners
 		/// <summary>
 		/// Gets the customprogram owner based on its id.
 		/// </summary>
