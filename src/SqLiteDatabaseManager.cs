@@ -442,27 +442,27 @@ namespace DatabaseInterface
 			customProgram.TipSpacingType = GetTipSpacingTypeById((Int16)row["fldTipSpacingTypeId"]);
 			if (!owner.CustomPrograms.Contains(customProgram))
 				owner.CustomPrograms.Add(customProgram);
-			// Integer columns are unboxed as Int16 first and then widened, because a boxed Int16
+			// Integer columns are unboxed as Int16 first and then converted, because a boxed Int16
 			// cannot be unboxed directly to int or to an enum with an int base.
-			customProgram.SortId = (int)(Int16)row["fldSortId"];
+			customProgram.SortId = (Int16)row["fldSortId"];
 			customProgram.Name = (string)row["fldName"];
 			customProgram.Description = (string)row["fldDescription"];
 			customProgram.ExtendedVolume = (bool)row["fldExtendedVolume"];
-			customProgram.Mode = (CustomProgramMode)(int)(Int16)row["fldModeId"];
-			customProgram.PipetteId = (PipetteId)(int)(Int16)row["fldFirmwareTypeId"];
+			customProgram.Mode = (CustomProgramMode)(Int16)row["fldModeId"];
+			customProgram.PipetteId = (PipetteId)(Int16)row["fldFirmwareTypeId"];
 			// The dates are read as text and parsed with DateTime.Parse, which follows the current
 			// culture.
 			customProgram.CreatedDate = DateTime.Parse((string)row["fldCreatedDate"]);
 			customProgram.LastChangedDate = DateTime.Parse((string)row["fldLastChangedDate"]);
 
-			customProgram.Generation = (CustomProgramGeneration)(int)(Int16)row["fldGeneration"];
+			customProgram.Generation = (CustomProgramGeneration)(Int16)row["fldGeneration"];
 			customProgram.IsAssistCustomProgram = (bool)row["fldIsAssistCstProg"];
 			// The assist version is optional. Reading it throws ArgumentException when the column
 			// is absent and InvalidCastException when it is NULL, and in both cases it falls back
 			// to None.
 			try
 			{
-				customProgram.AssistVersion = (CustomProgramAssistVersion)(int)(Int16)row["fldAssistVersion"];
+				customProgram.AssistVersion = (CustomProgramAssistVersion)(Int16)row["fldAssistVersion"];
 			}
 			catch
 			{
@@ -800,7 +800,7 @@ namespace DatabaseInterface
 					// The sort id and id come from the step row, not the detail row. Id is set by
 					// reflection through CustomProgramStep's Id property, using the raw column
 					// value.
-					step.SortId = (int)((Int16)stepRow["fldSortId"]);
+					step.SortId = (Int16)stepRow["fldSortId"];
 					// Set the step's unique id from the DB
 					typeof(CustomProgramStep).GetProperty("Id").SetValue(step, stepRow["fldId"], null);
 					customProgram.Steps.Add(step);
@@ -1393,7 +1393,7 @@ namespace DatabaseInterface
 			// passes its own ids instead, because the maximum is read on a separate connection and
 			// cannot see rows its transaction has already inserted.
 			if (id == -1)
-				id = (GetMaxDatabaseValue("tblServiceHistory")) + 1;
+				id = GetMaxDatabaseValue("tblServiceHistory") + 1;
 			var query =
 				new SQLiteCommand(
 					"INSERT INTO tblServiceHistory(fldId, fldPipettorId, fldDateTime, fldText) VALUES(@fldId, @fldPipettorId, @fldDateTime, @fldText)"
@@ -1451,9 +1451,9 @@ namespace DatabaseInterface
 			query.Parameters.Add(CreateNewParameter("@Id", id));
 			var volumeDataTable = ExecuteTable(query);
 			var result = new List<VolumeType>();
-			foreach (var row in volumeDataTable.Rows)
+			foreach (DataRow row in volumeDataTable.Rows)
 			{
-				var volumeId = (Int16)((DataRow)row)["fldVolumeTypeId"];
+				var volumeId = (Int16)row["fldVolumeTypeId"];
 				foreach (var volumeType in VolumeTypes)
 				{
 					if (volumeType.Id == volumeId)
